@@ -39,6 +39,11 @@ namespace Zenvatro.DXManager
 			this.Color = Color;
 		}
 
+		public void SetA(byte a)
+		{
+			this.a = a;
+		}
+
 		/// <summary>
 		/// 透視変形
 		/// </summary>
