@@ -61,7 +61,7 @@ namespace FourthView
         {
             _r.Clear();
             int i = 0;
-            lines = newLine.Matches(source).OfType<Match>().Select(m=>m.Index).Concat(Enumerable.Repeat(source.Length, 1)).ToArray();
+            lines = Enumerable.Repeat(0, 1).Concat(newLine.Matches(source).OfType<Match>().Select(m=>m.Index + m.Length)).Concat(Enumerable.Repeat(source.Length, 1)).ToArray();
             int l = 0,j=0;
             while (i < source.Length)
             {
@@ -72,10 +72,10 @@ namespace FourthView
                     {
                         for (int k = 1; k < lines.Length; k++)
                         {
-                            if(lines[k-1]<i&&i<=lines[k])
+                            if(lines[k-1]<=i&&i<lines[k])
                             {
                                 l = k - 1;
-                                j = i - lines[k - 1];
+                                j = i - lines[k - 1] + 1;
                                 break;
                             }
                         }
@@ -85,7 +85,7 @@ namespace FourthView
                     }
                 }
             }
-            _r.Add(new Token(TokenType.EOF, "", lines.Length - 2, source.Length - lines[lines.Length - 2]));
+            _r.Add(new Token(TokenType.EOF, "", lines.Length - 2, source.Length - lines[lines.Length - 2] + 1));
             return _r.ToArray();
         }
 
@@ -107,7 +107,7 @@ namespace FourthView
                     "{3}\n\n======================\n" +
                     "行:{0}, 列:{1}\n" +
                     "原文：{2}",
-                    l, c, source.Substring(lines[l], lines[l + 1] - lines[l]),
+                    l + 1, c, source.Substring(lines[l], lines[l + 1] - lines[l]),
                     e.Message),
                     "4th View",MessageBoxButton.OK,MessageBoxImage.Hand);
             }
@@ -133,7 +133,7 @@ namespace FourthView
                     "{3}\n\n======================\n" +
                     "行:{0}, 列:{1}\n" +
                     "原文：{2}",
-                    l, c, source.Substring(lines[l], lines[l + 1] - lines[l]),
+                    l + 1, c, source.Substring(lines[l], lines[l + 1] - lines[l]),
                     e.Message);
             }
             catch(V4Exception e)
@@ -145,7 +145,7 @@ namespace FourthView
                     "{3}\n\n======================\n" +
                     "行:{0}, 列:{1}\n" +
                     "原文：{2}",
-                    l, c, source.Substring(lines[l], lines[l + 1] - lines[l]),
+                    l + 1, c, source.Substring(lines[l], lines[l + 1] - lines[l]),
                     e.Message);
             }
             return p;
