@@ -45,5 +45,74 @@ namespace FourthView.Tests
 				Assert.Same(shown, viewer.ViewModel.Polychoron);
 			}
 		}
+
+		static float[] Points(Scene scene)
+		{
+			return scene.Draws.SelectMany(d => d.Positions).SelectMany(p => p.ToArray()).ToArray();
+		}
+
+		static int Count(Scene scene, PrimitiveType type)
+		{
+			return scene.Draws.Count(d => d.Type == type);
+		}
+
+		[Fact]
+		public void ResetRotationUndoesATurnAndTheStepStaysWithinItsEnds()
+		{
+			using (var viewer = new Viewer(Tesseract))
+			{
+				var initial = Points(viewer.Next());
+				viewer.Change(() => viewer.Status.RotationXY += viewer.ViewModel.RotateAngle);
+				viewer.Next(s => !Points(s).SequenceEqual(initial));
+				viewer.Change(() => viewer.ViewModel.ResetRotation.Execute(null));
+				viewer.Next(s => Points(s).SequenceEqual(initial));
+
+				var model = viewer.ViewModel;
+				model.AnglePlus.Execute(null);
+				Assert.Equal(46, model.RotateAngle);
+				model.RotateAngle = 180;
+				Assert.False(model.AnglePlus.CanExecute(null));
+				model.RotateAngle = 0;
+				Assert.False(model.AngleMinus.CanExecute(null));
+				model.AnglePlus.Execute(null);
+				Assert.True(model.AngleMinus.CanExecute(null) && model.AnglePlus.CanExecute(null));
+			}
+		}
+
+		[Fact]
+		public void HideAllCellsThenShowAllCells()
+		{
+			using (var viewer = new Viewer(Tesseract))
+			{
+				viewer.Next();
+				viewer.Change(() => viewer.ViewModel.HideAllCells.Execute(null));
+				viewer.Next(s => s.Draws.Count == 0);
+				Assert.All(viewer.ViewModel.Polychoron.Cells, c => Assert.False(c.Visible));
+				viewer.Change(() => viewer.ViewModel.ShowAllCells.Execute(null));
+				viewer.Next(s => s.Draws.Count == 6);
+			}
+		}
+
+		[Fact]
+		public void ViewSettingsReachTheDevice()
+		{
+			using (var viewer = new Viewer(Tesseract))
+			{
+				var status = viewer.Status;
+				viewer.Next();
+				viewer.Change(() => status.EdgeVisible = true);
+				viewer.Next(s => s.Draws.Any(d => d.Type == PrimitiveType.LineList && d.PrimitiveCount == 12 && d.Indices.Length == 24));
+				viewer.Change(() => status.Transparent = true);
+				viewer.Next(s => Count(s, PrimitiveType.TriangleFan) == 6 && Count(s, PrimitiveType.TriangleStrip) == 0);
+				viewer.Change(() => { status.Transparent = false; status.Stereo = true; });
+				viewer.Next(s => Count(s, PrimitiveType.TriangleStrip) == 12);
+				// the hole vertices (odd places in a strip) leave the face's centre
+				viewer.Change(() => status.FaceHoleSize = 50);
+				viewer.Next(s => s.Draws.Where(d => d.Type == PrimitiveType.TriangleStrip)
+					.All(d => d.Positions.Where((p, i) => i % 2 == 1).Distinct().Count() == 4));
+				viewer.Change(() => status.Black = false);
+				viewer.Next(s => s.ClearColor == new SharpDX.ColorBGRA(-1));
+			}
+		}
 	}
 }

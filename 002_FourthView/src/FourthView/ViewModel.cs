@@ -63,7 +63,7 @@ namespace FourthView
 			AnglePlus = new DelegateCommand2(() =>
 			{
 				RotateAngle += 1;
-			}, () => _rotateAngle < 360);
+			}, () => _rotateAngle < 180);
 			AngleMinus = new DelegateCommand2(() =>
 			{
 				RotateAngle -= 1;
