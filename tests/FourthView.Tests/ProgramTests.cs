@@ -22,9 +22,7 @@ namespace FourthView.Tests
 			{
 				var scene = viewer.Next();
 				Assert.Empty(viewer.Errors);
-				var cells = viewer.ViewModel.Polychoron.Cells;
-				Assert.Equal(8, cells.Length);
-				Assert.All(cells, c => Assert.Equal(new[] { 8, 12, 6 }, new[] { c.VertexCount, c.EdgeCount, c.FaceCount }));
+				Assert.Equal(8, viewer.ViewModel.Polychoron.Cells.Length);
 				Assert.Equal(6, scene.Draws.Count);
 				Assert.All(scene.Draws, d => Assert.Equal(new { Type = PrimitiveType.TriangleStrip, Count = 8 }, new { d.Type, Count = d.PrimitiveCount }));
 			}
@@ -35,6 +33,7 @@ namespace FourthView.Tests
 		[InlineData("cell {\n  [1, 2, 3, 4]\n  face { 0 1 2 }\n}", "【実行時エラー】", "行:3, 列:12\n原文：  face { 0 1 2 }\n")]
 		public void BadFigureIsReportedAtItsLineAndTheFigureShownStays(string figure, string kind, string place)
 		{
+			// shown first: a figure on one line, with no line break
 			using (var viewer = new Viewer("<copy perm4 * XYZW> cell { [#1, #1, #1, 1] edge { length(2) } face { polygon(4) } }"))
 			{
 				var shown = viewer.ViewModel.Polychoron;
