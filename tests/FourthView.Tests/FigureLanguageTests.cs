@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace FourthView.Tests
@@ -79,9 +81,25 @@ namespace FourthView.Tests
 		[InlineData("abs([0, 2, 0, 0])")]
 		[InlineData("dot([1, 1, 0, 0], [1, 1, 0, 0])")]
 		[InlineData("abs(cross([1, 0, 0, 0], [0, 1, 0, 0], [0, 0, 2, 0]))")]
+		[InlineData("abs([2, 0, 0, 0] - [])")]          // [] is the origin
 		public void NumberAndVectorFunctions(string two)
 		{
 			Assert.Equal(1, Counts("cell { [" + two + ", 0, 0, 0] [0, 0, 0, 0] edge { length(2) } }")[1]);
+		}
+
+		[Fact]
+		public void DecimalsReadWithAPointUnderAnyCulture()
+		{
+			var culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(1, Counts("cell { [0.5, 0, 0, 0] [-0.5, 0, 0, 0] edge { length(1) } }")[1]);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]
@@ -119,6 +137,8 @@ namespace FourthView.Tests
 		[InlineData("cell { [0, 0, 0, 0] edge { 0 1 } }", "【実行時エラー】", "宣言された頂点の数を超える")]
 		[InlineData("cell { [foo(1), 0, 0, 0] }", "【実行時エラー】", "関数'foo'は定義されていません")]
 		[InlineData("cell { [a, 0, 0, 0] }", "【実行時エラー】", "変数'a'は宣言されていません")]
+		[InlineData("cell { [sin(), 0, 0, 0] }", "【実行時エラー】", "0つの引数を取る関数'sin'は定義されていません")]
+		[InlineData("cell { [0, 0, 0, 0] face { 0 1 2 ) } }", "【文法エラー】", "ブロックの終わり( } )")]
 		[InlineData("cell { [0, 0, 0, 0] [1, 0, 0, 0] [0, 1, 0, 0] face { 0 1 2 } [1, 1, 0, 0] }", "【実行時エラー】", "Faceブロックより後に頂点")]
 		[InlineData("cell { [1, 2, 3, 4, 5] }", "【実行時エラー】", "5次元以上")]
 		[InlineData("<color nocolor> cell { [1, 2, 3, 4] }", "【文法エラー】", "有効な色名ではありません")]

@@ -52,6 +52,7 @@ namespace FourthView
 		{
 			verts.Clear();
 			edges.Clear();
+			faces.Clear();
 			Vertex4D normal = new Vertex4D();
 			string name = "";
 			int vertCount = 0;

@@ -246,7 +246,7 @@ namespace FourthView
 			{
 				drawVertex[0] = result[center];
 				MultiplyLight(0);
-				drawVertex[0].a = 100;
+				drawVertex[0].a = Polychoron.ClearRate;
 				for (int i = 0; i < length; i++)
 				{
 					drawVertex[i + 1] = result[Edges[i]];

@@ -276,6 +276,8 @@ namespace FourthView
             if (world4Changed)
             {
                 bool decreace = !status.Inertia;
+                // 回転量を読む前に下ろす(読んだ後に他スレッドで立ったフラグを消さないため)
+                world4Changed = !decreace;
 
                 if (status.RotationXU != 0)
                 {
@@ -308,11 +310,7 @@ namespace FourthView
                     if (decreace) status.RotationZU = 0;
                 }
 
-                if (decreace)
-                {
-                    world4Changed = false;
-                }
-                else
+                if (!decreace)
                 {
                     recalc = true;
                 }

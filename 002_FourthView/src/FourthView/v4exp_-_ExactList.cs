@@ -290,6 +290,7 @@ namespace FourthView
             //復習：Faceリストは面、関数からなる。
             while (!TypeIs(TokenType.RightBrace, TokenType.EOF))
             {
+                var start = index;
                 var tags = GetTag();//面にタグをつけることができる
 
                 if (TypeIs(TokenType.Name) && ContentLow == "polygon")
@@ -304,6 +305,10 @@ namespace FourthView
                 {
                     Next();
                     continue;
+                }
+                if (index == start)
+                {
+                    break;//面にならないトークンは閉じ括弧の確認でエラーにする
                 }
 
             }
@@ -388,7 +393,7 @@ namespace FourthView
         {
             var vector =new V4Vector( now);
             Next();
-            if (TypeIs(TokenType.RightBrachet))
+            if (IsExistAndEnterWithoutError(TokenType.RightBrachet))
             {
                 return (vector);
             }
@@ -420,7 +425,7 @@ namespace FourthView
         {
             var func = new V4Function(now);
             Next(2);
-            if (TypeIs(TokenType.RightParenthesis))
+            if (IsExistAndEnterWithoutError(TokenType.RightParenthesis))
             {
                 return (func);
             }
@@ -441,7 +446,10 @@ namespace FourthView
             {
                 Next();
                 var str = ContentLow;
-                Next();
+                if (!TypeIs(TokenType.EOF))
+                {
+                    Next();
+                }
                 switch (str)
                 {
                     case "normal":
@@ -465,18 +473,18 @@ namespace FourthView
                     default:
                         throw new ParseException(now, "不明なタグ <" + str + "> が使用されています。");
                 }
-                while (!TypeIs(TokenType.RightAngle))
+                while (!TypeIs(TokenType.RightAngle, TokenType.EOF))
                 {
                     Next();
                 }
-                Next();
+                IsExistAndEnter(TokenType.RightAngle, "タグの閉じ括弧( > )");
             }
             return tags.ToArray();
         }
         private int GetColor()
         {
             string colorName = "";
-            while (!TypeIs(TokenType.RightAngle))
+            while (!TypeIs(TokenType.RightAngle, TokenType.EOF))
             {
                 colorName += ContentLow;
                 Next();
