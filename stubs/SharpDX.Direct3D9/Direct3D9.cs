@@ -70,9 +70,11 @@ namespace SharpDX.Direct3D9
 		protected override void Dispose(bool disposing) { }
 	}
 
-	public class VertexDeclaration
+	public class VertexDeclaration : DisposeBase
 	{
 		public VertexDeclaration(Device device, VertexElement[] elements) { }
+
+		protected override void Dispose(bool disposing) { }
 	}
 
 	/// <summary>A buffer's bytes, which Lock hands out as a DataStream.</summary>

@@ -139,7 +139,8 @@ namespace Zenvatro.DXManager
 			// マウスカーソルを非表示（お疲れ)
 			device.ShowCursor = false;
 
-			// 頂点バッファを作る
+			// 頂点バッファを作る(作り直すときは前のものを解放する)
+			vertexBuffer3D?.Dispose();
 			vertexBuffer3D = new VertexBuffer(device, 256 * 5 * 16, Usage.WriteOnly, VertexFormat.Texture0,
 										  Pool.Managed);
 			// 頂点フォーマットを指定
@@ -149,10 +150,12 @@ namespace Zenvatro.DXManager
 				new VertexElement(0, 16, DeclarationType.Color, DeclarationMethod.Default, DeclarationUsage.Color, 0),
 				VertexElement.VertexDeclarationEnd
 			};
+			vertexDecl3D?.Dispose();
 			vertexDecl3D = new VertexDeclaration(device, l);
 			device.VertexDeclaration = vertexDecl3D;
 
 			// インデックスバッファを作る
+			indexBuffer3D?.Dispose();
 			indexBuffer3D = new IndexBuffer(device, 256 * 4 * 2, Usage.WriteOnly, Pool.Managed, true);
 			device.Indices = indexBuffer3D;
 
@@ -238,6 +241,9 @@ namespace Zenvatro.DXManager
 		/// </summary>
 		public static void Dispose()
 		{
+			vertexBuffer3D?.Dispose();
+			vertexDecl3D?.Dispose();
+			indexBuffer3D?.Dispose();
 			if (d3d != null)
 			{
 				d3d.Dispose();
