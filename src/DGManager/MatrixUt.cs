@@ -9,7 +9,7 @@ namespace Zenvatro.DXManager
 		/// <summary>
 		/// OrthoLH Contraction Matrix
 		/// </summary>
-		public static SharpDX.Matrix OrtoLH(float zNear, float zFar)
+		public static SharpDX.Matrix OrthoLH(float zNear, float zFar)
 		{
 			float d = zFar - zNear;
 			float w2 = 2.0f / DG.Width;

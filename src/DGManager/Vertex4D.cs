@@ -161,7 +161,7 @@ namespace Zenvatro.DXManager
 			W -= arg.W;
 		}
 
-		public void Devide(float value)
+		public void Divide(float value)
 		{
 			X /= value;
 			Y /= value;

@@ -63,7 +63,7 @@ namespace FourthView
 				holedFace[i * 2 + 1] = (short)source.Count;
 				source.Add(source[edges[i]]);
 			}
-			v.Devide((float)length);
+			v.Divide((float)length);
 			center = source.Count;
 			source.Add(v);
 

@@ -44,7 +44,7 @@ namespace FourthView
         private void Window_ContentRendered(object sender, EventArgs e)
         {
             tabMenu.SelectedIndex = 0;
-            viewModel.Initialize(drawSuface.Handle);
+            viewModel.Initialize(drawSurface.Handle);
         }
 
         private void pctD3D_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)

@@ -156,7 +156,7 @@ namespace FourthView
                 }
 
                 status.Controlable = false;
-                App2.DoEvents();
+                UiControl.DoEvents();
 
                 // いったん読み込んで図形を作る
                 Polychoron p = Polychoron.FromText(text, out errors);
@@ -171,7 +171,7 @@ namespace FourthView
 
                 // データの入れ替え。
                 StopDrawThread();
-                App2.DoEvents();
+                UiControl.DoEvents();
 
                 polychoron = p;
 
@@ -275,42 +275,42 @@ namespace FourthView
 
             if (world4Changed)
             {
-                bool decreace = !status.Inertia;
+                bool decrease = !status.Inertia;
                 // 回転量を読む前に下ろす(読んだ後に他スレッドで立ったフラグを消さないため)
-                world4Changed = !decreace;
+                world4Changed = !decrease;
 
                 if (status.RotationXU != 0)
                 {
                     world.RotateXU((status.RotationXU * -0.017453292f));
-                    if (decreace) status.RotationXU = 0;
+                    if (decrease) status.RotationXU = 0;
                 }
                 if (status.RotationYU != 0)
                 {
                     world.RotateYU(status.RotationYU * 0.017453292f);
-                    if (decreace) status.RotationYU = 0;
+                    if (decrease) status.RotationYU = 0;
                 }
                 if (status.RotationXZ != 0)
                 {
                     world.RotateXZ(status.RotationXZ * 0.017453292f);
-                    if (decreace) status.RotationXZ = 0;
+                    if (decrease) status.RotationXZ = 0;
                 }
                 if (status.RotationYZ != 0)
                 {
                     world.RotateYZ(status.RotationYZ * 0.017453292f);
-                    if (decreace) status.RotationYZ = 0;
+                    if (decrease) status.RotationYZ = 0;
                 }
                 if (status.RotationXY != 0)
                 {
                     world.RotateXY(status.RotationXY * 0.017453292f);
-                    if (decreace) status.RotationXY = 0;
+                    if (decrease) status.RotationXY = 0;
                 }
                 if (status.RotationZU != 0)
                 {
                     world.RotateZU(status.RotationZU * 0.017453292f);
-                    if (decreace) status.RotationZU = 0;
+                    if (decrease) status.RotationZU = 0;
                 }
 
-                if (!decreace)
+                if (!decrease)
                 {
                     recalc = true;
                 }
@@ -376,7 +376,7 @@ namespace FourthView
 
             if (status.ZParallel)
             {
-                DXManager.DG.Projection = MatrixUt.OrtoLH(
+                DXManager.DG.Projection = MatrixUt.OrthoLH(
                     zDep / 100 * status.ZLimit, zDep * 2.0f
                 );
             }

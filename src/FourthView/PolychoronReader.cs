@@ -23,7 +23,7 @@ namespace FourthView
             }
         }
         static Regex newLine = new Regex("\r\n?|\n", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-        static List<Token> _r = new List<Token>();
+        static List<Token> tokens = new List<Token>();
 
         static RegexAction[] lexerRegex = new[]{
             new RegexAction("(\\s)+",(m,l,i)=>{
@@ -33,24 +33,24 @@ namespace FourthView
                 //対応する終了記号(*/)が見つからない場合ファイル終端までコメントアウトされる
             }),
             new RegexAction("[()\\[\\]\\{\\}\\<\\>,=]",(m,l,i)=>{
-                _r.Add(new Token((TokenType)"()[]{}<>,=".IndexOf(m.Value[0]),m.Value,l,i));
+                tokens.Add(new Token((TokenType)"()[]{}<>,=".IndexOf(m.Value[0]),m.Value,l,i));
             }),//区切り文字の切り出し
 
             new RegexAction("[-/+*%#^]",(m,l,i)=>{
-                _r.Add(new Token(TokenType.MathSymbol,m.Value,l,i));
+                tokens.Add(new Token(TokenType.MathSymbol,m.Value,l,i));
             }),
 
             new RegexAction("\".*?\"",(m,l,i)=>{
-                _r.Add(new Token(TokenType.Name,m.Value.Trim('"'),l,i));
+                tokens.Add(new Token(TokenType.Name,m.Value.Trim('"'),l,i));
             }),
             new RegexAction("(?<![w-z])[w-z]{4}(?![w-z])",(m,l,i)=>{
-                _r.Add(new Token(TokenType.Axis,m.Value,l,i));
+                tokens.Add(new Token(TokenType.Axis,m.Value,l,i));
             }),
             new RegexAction("[_a-z][_a-z0-9]*",(m,l,i)=>{
-                _r.Add(new Token(TokenType.Name,m.Value,l,i));
+                tokens.Add(new Token(TokenType.Name,m.Value,l,i));
             }),
             new RegexAction(@"([0-9]*[.])?[0-9]+",(m,l,i)=>{
-                _r.Add(new Token(TokenType.Factor,m.Value,l,i));
+                tokens.Add(new Token(TokenType.Factor,m.Value,l,i));
             }),
             new RegexAction(".",(m,l,i)=>{
                 //想定外の文字が出てきたら無視(構文解析でエラーが出る)
@@ -59,7 +59,7 @@ namespace FourthView
 
         static Token[] Lexer(string source,out int[] lines)
         {
-            _r.Clear();
+            tokens.Clear();
             int i = 0;
             lines = Enumerable.Repeat(0, 1).Concat(newLine.Matches(source).OfType<Match>().Select(m=>m.Index + m.Length)).Concat(Enumerable.Repeat(source.Length, 1)).ToArray();
             int l = 0,j=0;
@@ -85,8 +85,8 @@ namespace FourthView
                     }
                 }
             }
-            _r.Add(new Token(TokenType.EOF, "", lines.Length - 2, source.Length - lines[lines.Length - 2] + 1));
-            return _r.ToArray();
+            tokens.Add(new Token(TokenType.EOF, "", lines.Length - 2, source.Length - lines[lines.Length - 2] + 1));
+            return tokens.ToArray();
         }
 
         public static V4Polychoron FromText(string source)

@@ -3,7 +3,7 @@ using System.Windows.Threading;
 
 namespace FourthView
 {
-	public static class App2
+	public static class UiControl
 	{
 		/// <summary>
 		/// 現在キューにあるWindowsメッセージを処理する

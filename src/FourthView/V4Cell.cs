@@ -31,7 +31,7 @@ namespace FourthView
 		{
 			Vertex4D c = new Vertex4D();
 			for (int i = 0; i < invariantCount; i++) { c.Add(ref verts[i]); }
-			c.Devide(invariantCount);
+			c.Divide(invariantCount);
 			if (invariantCount >= 4)
 			{
 				normal.CrossProduct(c, verts[0], verts[1], verts[2]);
@@ -56,7 +56,7 @@ namespace FourthView
 			Vertex4D normal = new Vertex4D();
 			string name = "";
 			int vertCount = 0;
-			bool isDecreble = true;
+			bool isDeclarable = true;
 			foreach (Tag tag in Tags)
 				switch (tag.Type)
 				{
@@ -78,7 +78,7 @@ namespace FourthView
 				switch (val.Type)
 				{
 					case ValueType.Vector:
-						if (!isDecreble)
+						if (!isDeclarable)
 							throw new V4Exception(node, "1つのCellブロック内では、Faceブロックより後に頂点を宣言することはできません。");
 						v = val.GetVertex();
 						IVertexCloner cl = TransList.Identity;
@@ -103,7 +103,7 @@ namespace FourthView
 						vertCount = verts.Count;
 						break;
 					case ValueType.VectorList:
-						if (!isDecreble)
+						if (!isDeclarable)
 							throw new V4Exception(node, "1つのCellブロック内では、Faceブロックより後に頂点を宣言することはできません。");
 						List<Vertex4D> vl = val.GetVertexList();
 						IVertexCloner c2 = node.Tags.OfType<CopyTag>().Aggregate(
@@ -116,7 +116,7 @@ namespace FourthView
 						break;
 					case ValueType.Face:
 					case ValueType.FaceList:
-						isDecreble = false;
+						isDeclarable = false;
 						faces.AddRange(val.GetFaceList());
 						break;
 					case ValueType.None:

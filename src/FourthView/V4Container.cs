@@ -48,11 +48,11 @@ namespace FourthView
 		public IEnumerable<V4Node> Childs {
 			get
 			{
-				V4Node _r = _first;
-				while (_r != null)
+				V4Node node = _first;
+				while (node != null)
 				{
-					yield return _r;
-					_r = _r.Next;
+					yield return node;
+					node = node.Next;
 				}
 			}
 		}

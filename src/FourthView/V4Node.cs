@@ -72,11 +72,11 @@ namespace FourthView
 		{
 			get
 			{
-				Tag _r = _firstTag;
-				while (_r != null)
+				Tag tag = _firstTag;
+				while (tag != null)
 				{
-					yield return _r;
-					_r = _r.Next;
+					yield return tag;
+					tag = tag.Next;
 				}
 			}
 		}
