@@ -22,7 +22,7 @@ namespace Zenvatro.DXManager
 				axis = 0;
 			}
 			else axis -= 4;
-			return (Axis)(sbyte)axis;
+			return (Axis)axis;
 
 		}
 	}

@@ -59,8 +59,7 @@ namespace Zenvatro.DXManager
 									CreateFlags.HardwareVertexProcessing, param);
 				return true;
 			}
-			catch (Exception gde)
-				when(gde is SharpDXException)
+			catch (SharpDXException)
 			{
 			}
 
@@ -70,8 +69,7 @@ namespace Zenvatro.DXManager
 									CreateFlags.SoftwareVertexProcessing, param);
 				return true;
 			}
-			catch (Exception gde)
-				when(gde is SharpDXException)
+			catch (SharpDXException)
 			{
 			}
 
@@ -81,8 +79,7 @@ namespace Zenvatro.DXManager
 									CreateFlags.HardwareVertexProcessing, param);
 				return true;
 			}
-			catch (Exception gde)
-				when(gde is SharpDXException)
+			catch (SharpDXException)
 			{
 			}
 

@@ -63,7 +63,7 @@ namespace FourthView
 				holedFace[i * 2 + 1] = (short)source.Count;
 				source.Add(source[edges[i]]);
 			}
-			v.Divide((float)length);
+			v.Divide(length);
 			center = source.Count;
 			source.Add(v);
 

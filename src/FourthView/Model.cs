@@ -281,7 +281,7 @@ namespace FourthView
 
                 if (status.RotationXU != 0)
                 {
-                    world.RotateXU((status.RotationXU * -0.017453292f));
+                    world.RotateXU(status.RotationXU * -0.017453292f);
                     if (decrease) status.RotationXU = 0;
                 }
                 if (status.RotationYU != 0)
@@ -363,7 +363,7 @@ namespace FourthView
         private void Reset3DWorld()
         {
             world3Changed = false;
-            DXManager.DG.World = Matrix.Scaling((float)status.DrawSize);
+            DXManager.DG.World = Matrix.Scaling(status.DrawSize);
             Reset3DProjection();
             redraw = true;
         }

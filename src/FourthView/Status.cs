@@ -167,7 +167,7 @@ namespace FourthView
                     this.OnPropertyChanged("ZDepthView");
 
                     this.ZParallel = (_zDepthView == 0);
-                    this.ZDepth = 250f / ((float)_zDepthView + 2);
+                    this.ZDepth = 250f / (_zDepthView + 2);
                 }
             }
         }
@@ -196,7 +196,7 @@ namespace FourthView
                 {
                     _wDepthView = value;
                     this.OnPropertyChanged("WDepthView");
-                    this.WDepth = 80f / ((float)_wDepthView + 3);
+                    this.WDepth = 80f / (_wDepthView + 3);
                     this.WParallel = (_wDepthView == 0);
                 }
             }

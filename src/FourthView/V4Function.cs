@@ -49,45 +49,45 @@ namespace FourthView
         }
         
         private static FDB[] operations = new FDB[]{
-            new FDB((Value[] args, V4Function f) => (Value)Math.Sin(args[0].GetNumber()), "sin", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)Math.Cos(args[0].GetNumber()), "cos", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)Math.Tan(args[0].GetNumber()), "tan", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)Math.Log(args[0].GetNumber()), "log", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)Math.Log(args[1].GetNumber(), args[0].GetNumber()), "log", ValueType.Number, ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)Math.Sqrt(args[0].GetNumber()), "sqrt", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)Math.Abs(args[0].GetNumber()), "abs", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)Math.Asin(args[0].GetNumber()), "asin", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)Math.Acos(args[0].GetNumber()), "acos", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)Math.Atan(args[0].GetNumber()), "atan", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)Math.Sinh(args[0].GetNumber()), "sinh", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)Math.Cosh(args[0].GetNumber()), "cosh", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)Math.Tanh(args[0].GetNumber()), "tanh", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)Math.Floor(args[0].GetNumber()), "floor", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)args.Select(a => a.GetNumber()).Max(), "max", ValueType.Number) { Params = true },
-            new FDB((Value[] args, V4Function f) => (Value)args.Select(a => a.GetNumber()).Min(), "min", ValueType.Number) { Params = true },
-            new FDB((Value[] args, V4Function f) => (Value)(double)args[0].GetVertex().Magnitude, "abs", ValueType.Vector),
-            new FDB((Value[] args, V4Function f) => (Value)(double)Vertex4D.DotProduct4D(args[0].GetVertex(), args[1].GetVertex()), "dot", ValueType.Vector, ValueType.Vector),
-            new FDB((Value[] args, V4Function f) => (Value)Vertex4D.CrossProduct(args[0].GetVertex(), args[1].GetVertex(), args[2].GetVertex()), "cross", ValueType.Vector, ValueType.Vector, ValueType.Vector),
-            new FDB((Value[] args, V4Function f) => (Value)new MatrixRotate(
+            new FDB((Value[] args, V4Function f) => Math.Sin(args[0].GetNumber()), "sin", ValueType.Number),
+            new FDB((Value[] args, V4Function f) => Math.Cos(args[0].GetNumber()), "cos", ValueType.Number),
+            new FDB((Value[] args, V4Function f) => Math.Tan(args[0].GetNumber()), "tan", ValueType.Number),
+            new FDB((Value[] args, V4Function f) => Math.Log(args[0].GetNumber()), "log", ValueType.Number),
+            new FDB((Value[] args, V4Function f) => Math.Log(args[1].GetNumber(), args[0].GetNumber()), "log", ValueType.Number, ValueType.Number),
+            new FDB((Value[] args, V4Function f) => Math.Sqrt(args[0].GetNumber()), "sqrt", ValueType.Number),
+            new FDB((Value[] args, V4Function f) => Math.Abs(args[0].GetNumber()), "abs", ValueType.Number),
+            new FDB((Value[] args, V4Function f) => Math.Asin(args[0].GetNumber()), "asin", ValueType.Number),
+            new FDB((Value[] args, V4Function f) => Math.Acos(args[0].GetNumber()), "acos", ValueType.Number),
+            new FDB((Value[] args, V4Function f) => Math.Atan(args[0].GetNumber()), "atan", ValueType.Number),
+            new FDB((Value[] args, V4Function f) => Math.Sinh(args[0].GetNumber()), "sinh", ValueType.Number),
+            new FDB((Value[] args, V4Function f) => Math.Cosh(args[0].GetNumber()), "cosh", ValueType.Number),
+            new FDB((Value[] args, V4Function f) => Math.Tanh(args[0].GetNumber()), "tanh", ValueType.Number),
+            new FDB((Value[] args, V4Function f) => Math.Floor(args[0].GetNumber()), "floor", ValueType.Number),
+            new FDB((Value[] args, V4Function f) => args.Select(a => a.GetNumber()).Max(), "max", ValueType.Number) { Params = true },
+            new FDB((Value[] args, V4Function f) => args.Select(a => a.GetNumber()).Min(), "min", ValueType.Number) { Params = true },
+            new FDB((Value[] args, V4Function f) => args[0].GetVertex().Magnitude, "abs", ValueType.Vector),
+            new FDB((Value[] args, V4Function f) => Vertex4D.DotProduct4D(args[0].GetVertex(), args[1].GetVertex()), "dot", ValueType.Vector, ValueType.Vector),
+            new FDB((Value[] args, V4Function f) => Vertex4D.CrossProduct(args[0].GetVertex(), args[1].GetVertex(), args[2].GetVertex()), "cross", ValueType.Vector, ValueType.Vector, ValueType.Vector),
+            new FDB((Value[] args, V4Function f) => new MatrixRotate(
                 Matrix5.RotationXY((float)Math.PI * 2f / (float)args[0].GetNumber()),
                 (int)args[0].GetNumber()), "rotatexy", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)new MatrixRotate(
+            new FDB((Value[] args, V4Function f) => new MatrixRotate(
                 Matrix5.RotationYZ((float)Math.PI * 2f / (float)args[0].GetNumber()),
                 (int)args[0].GetNumber()), "rotateyz", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)new MatrixRotate(
+            new FDB((Value[] args, V4Function f) => new MatrixRotate(
                 Matrix5.RotationXZ((float)Math.PI * 2f / (float)args[0].GetNumber()),
                 (int)args[0].GetNumber()), "rotatexz", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)new MatrixRotate(
+            new FDB((Value[] args, V4Function f) => new MatrixRotate(
                 Matrix5.RotationXU((float)Math.PI * 2f / (float)args[0].GetNumber()),
                 (int)args[0].GetNumber()), "rotatexw", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)new MatrixRotate(
+            new FDB((Value[] args, V4Function f) => new MatrixRotate(
                 Matrix5.RotationYU((float)Math.PI * 2f / (float)args[0].GetNumber()),
                 (int)args[0].GetNumber()), "rotateyw", ValueType.Number),
-            new FDB((Value[] args, V4Function f) => (Value)new MatrixRotate(
+            new FDB((Value[] args, V4Function f) => new MatrixRotate(
                 Matrix5.RotationZU((float)Math.PI * 2f / (float)args[0].GetNumber()),
                 (int)args[0].GetNumber()), "rotatezw", ValueType.Number),
             
-            new FDB((Value[] args, V4Function f) => (Value)new TransList(args.Select(a => a.GetAxis()).ToArray()), "sel", ValueType.Axis) { Params = true },
+            new FDB((Value[] args, V4Function f) => new TransList(args.Select(a => a.GetAxis()).ToArray()), "sel", ValueType.Axis) { Params = true },
             //polygon functions
             new FDB(Func_Length, "length", ValueType.Number) { Params = true },
             new FDB(Func_Polygon, "polygon", ValueType.Number) { Params = true },
@@ -131,7 +131,7 @@ namespace FourthView
                 result *= new AxisTransform("xyZw");
             if (src.W < 0)
                 result *= new AxisTransform("xyzW");
-            return (Value)result;
+            return result;
         }
 
         private static Value Func_Length(Value[] args, V4Function f)
@@ -140,7 +140,7 @@ namespace FourthView
             Vertex4D[] verts = f.Ancestors.OfType<V4Cell>().First().Vertices.ToArray();
             foreach (Value arg in args)
                 Func_Length(edges, arg, verts);
-            return (Value)edges.ToArray();
+            return edges.ToArray();
         }
         
         private static void Func_Length(List<short> edges, Value args, Vertex4D[] verts)
@@ -169,7 +169,7 @@ namespace FourthView
         {
             AutoPolygon poly = new AutoPolygon(args.Select(a => (int)a.GetNumber()).ToArray(), f, (v, s) => true);
 
-            return (Value)poly.GetValue();
+            return poly.GetValue();
         }
         
         private static Value Func_Convex(Value[] args, V4Function f)
@@ -192,7 +192,7 @@ namespace FourthView
                 return convex <= angle && angle <= limitMax;
             });
 
-            return (Value)poly.GetValue();
+            return poly.GetValue();
         }
 
         private static Value Func_Star(Value[] args, V4Function f)
@@ -215,7 +215,7 @@ namespace FourthView
                 return angle <= star;
             });
 
-            return (Value)poly.GetValue();
+            return poly.GetValue();
         }
     }
 }
