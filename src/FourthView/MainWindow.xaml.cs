@@ -87,7 +87,7 @@ namespace FourthView
                     {
                         float angle = (float)(
                             Math.Atan2(e.Y - 200, e.X - 400) - Math.Atan2(oldY - 200, oldX - 400)
-                        ) / (float)(Math.PI / 180.0f);
+                        ) / DG.PI1;
 
                         viewModel.Status.RotationZU += angle;
                     }

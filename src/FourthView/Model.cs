@@ -97,7 +97,7 @@ namespace FourthView
             recalc = true;
             holeSizeChanged = true;
             lightChanged = true;
-            backColor = -1 << 24;
+            backColor = DXManager.DG.BLACK;
 
             status.PropertyChanged += status_PropertyChanged;
 
@@ -281,32 +281,32 @@ namespace FourthView
 
                 if (status.RotationXU != 0)
                 {
-                    world.RotateXU(status.RotationXU * -0.017453292f);
+                    world.RotateXU(status.RotationXU * -DXManager.DG.PI1);
                     if (decrease) status.RotationXU = 0;
                 }
                 if (status.RotationYU != 0)
                 {
-                    world.RotateYU(status.RotationYU * 0.017453292f);
+                    world.RotateYU(status.RotationYU * DXManager.DG.PI1);
                     if (decrease) status.RotationYU = 0;
                 }
                 if (status.RotationXZ != 0)
                 {
-                    world.RotateXZ(status.RotationXZ * 0.017453292f);
+                    world.RotateXZ(status.RotationXZ * DXManager.DG.PI1);
                     if (decrease) status.RotationXZ = 0;
                 }
                 if (status.RotationYZ != 0)
                 {
-                    world.RotateYZ(status.RotationYZ * 0.017453292f);
+                    world.RotateYZ(status.RotationYZ * DXManager.DG.PI1);
                     if (decrease) status.RotationYZ = 0;
                 }
                 if (status.RotationXY != 0)
                 {
-                    world.RotateXY(status.RotationXY * 0.017453292f);
+                    world.RotateXY(status.RotationXY * DXManager.DG.PI1);
                     if (decrease) status.RotationXY = 0;
                 }
                 if (status.RotationZU != 0)
                 {
-                    world.RotateZU(status.RotationZU * 0.017453292f);
+                    world.RotateZU(status.RotationZU * DXManager.DG.PI1);
                     if (decrease) status.RotationZU = 0;
                 }
 
@@ -400,8 +400,8 @@ namespace FourthView
             }
             else
             {
-                left = LookAndSlide(0.017453292f * status.StrAngle, status.ZDepth * status.DrawSize, -status.StrDistance);
-                right = LookAndSlide(0.017453292f * -status.StrAngle, status.ZDepth * status.DrawSize, status.StrDistance);
+                left = LookAndSlide(DXManager.DG.PI1 * status.StrAngle, status.ZDepth * status.DrawSize, -status.StrDistance);
+                right = LookAndSlide(DXManager.DG.PI1 * -status.StrAngle, status.ZDepth * status.DrawSize, status.StrDistance);
             }
 
             redraw = true;
@@ -453,7 +453,7 @@ namespace FourthView
                     break;
 
                 case "Black":
-                    backColor = status.Black ? -1 << 24 : -1;
+                    backColor = status.Black ? DXManager.DG.BLACK : DXManager.DG.WHITE;
                     redraw = true;
                     break;
 

@@ -24,7 +24,7 @@ namespace FourthView
 			foreach (int item in AncestorsAndSelf.SelectMany(
 				def => def.Tags.OfType<ColorTag>().Select(tag => tag.Color)))
 			{
-				color = item | -16777216;;
+				color = item | DG.BLACK;
 				break;
 			}
 			int iterator = 0;
