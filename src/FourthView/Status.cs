@@ -427,7 +427,7 @@ namespace FourthView
             }
         }
 
-        /// <summary>３次元座標目盛りの表示ならば真</summary>
+        /// <summary>W座標による濃淡を付けるならば真</summary>
         public bool WGraduation
         {
             get { return _wGraduation; }

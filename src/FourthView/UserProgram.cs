@@ -3,7 +3,7 @@ using Zenvatro.DXManager;
 
 namespace FourthView
 {
-	#region Token
+	#region TagType
 
 	/// <summary>
 	/// タグ。
@@ -62,20 +62,20 @@ namespace FourthView
 		RightParenthesis,
 
 		/// <summary>
-		/// {
+		/// [
 		/// </summary>
 		LeftBracket,
 		/// <summary>
-		/// }
+		/// ]
 		/// </summary>
 		RightBrachet,
 
 		/// <summary>
-		/// [
+		/// {
 		/// </summary>
 		LeftBrace,
 		/// <summary>
-		/// ]
+		/// }
 		/// </summary>
 		RightBrace,
 
@@ -145,7 +145,7 @@ namespace FourthView
 		Polychoron,
 
 		/// <summary>
-		/// 曼荼羅
+		/// 胞
 		/// </summary>
 		Cell,
 
